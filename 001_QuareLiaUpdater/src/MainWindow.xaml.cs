@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 using System.IO;
 using Newtonsoft.Json;
 using QuareLia.Common.AppVersion;

@@ -1,5 +1,3 @@
-using QuareLia.SpeedCheck.Core;
-
 namespace QuareLia.SpeedCheck.Wpf
 {
     using System.Windows;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using QuareLia.Common;
 using QuareLia.Common.AppVersion;
 using QuareLia.Common.WebHosting;
-using QuareLia.SpeedCheck.Core;
 
 namespace QuareLia.SpeedCheck.Wpf
 {
