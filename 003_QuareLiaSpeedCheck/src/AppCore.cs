@@ -17,6 +17,7 @@ namespace QuareLia.SpeedCheck
         {
             AppSettings = SpeedCheckAppSettings.Load();
             Server = new SpeedCheckServer(CommonUtils.CombineProgramFolder("UIF"));
+            Server.Log += (sender, e) => System.Diagnostics.Trace.WriteLine(e.Message);
             Server.Start();
         }
 
