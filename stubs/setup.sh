@@ -1,9 +1,21 @@
 #!/usr/bin/env bash
 # Installs what the build, the tests and the stand-ins need on a Debian machine (the .NET SDK is
-# already there): Mono, which runs the .NET Framework code and its tests. Safe to run again.
+# already there): Mono, which runs the .NET Framework code and its tests, and the certificate of the
+# speed test stand-in for localhost, made here and trusted by the system and Mono. Safe to run again.
 set -eu
 sudo=; [ "$(id -u)" = 0 ] || sudo=sudo
-if ! command -v mono >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v cert-sync >/dev/null; then
     $sudo apt-get update -qq
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq mono-devel ca-certificates-mono >/dev/null
+fi
+certs=$(dirname "$0")/certs
+if [ ! -f "$certs/localhost.crt" ]; then
+    mkdir -p "$certs"
+    openssl req -x509 -newkey rsa:2048 -nodes -days 825 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+        -keyout "$certs/localhost.key" -out "$certs/localhost.crt" 2>/dev/null
+fi
+trusted=/usr/local/share/ca-certificates/quarelia-speed-stand-in.crt
+if ! cmp -s "$certs/localhost.crt" "$trusted"; then
+    $sudo cp "$certs/localhost.crt" "$trusted"
+    $sudo update-ca-certificates >/dev/null
 fi

@@ -71,8 +71,8 @@ namespace QuareLia.SpeedCheck.Models
         }
 
         /// <summary>
-        /// Any exception from starting the first package ends the test as failed and keeps its
-        /// message for the status endpoint.
+        /// Any exception, from starting the first package or inside a response callback (see
+        /// FailOnError), ends the test as failed and keeps its message for the status endpoint.
         /// </summary>
         void TestDownload()
         {
@@ -82,10 +82,26 @@ namespace QuareLia.SpeedCheck.Models
             }
             catch (Exception ex)
             {
-                this.Completed = true;
-                this.Succeed = false;
-                this.ErrorMessage = ex.Message;
+                this.SetFailed(ex);
             }
+        }
+
+        /// <summary>
+        /// Unhandled, an exception in a response callback would end the whole process.
+        /// </summary>
+        AsyncCallback FailOnError(AsyncCallback callback)
+        {
+            return result =>
+            {
+                try
+                {
+                    callback(result);
+                }
+                catch (Exception ex)
+                {
+                    this.SetFailed(ex);
+                }
+            };
         }
 
         /// <summary>
@@ -108,7 +124,7 @@ namespace QuareLia.SpeedCheck.Models
             var request = WebRequest.CreateHttp(url);
             request.Method = "POST";
             request.ContentLength = 0;
-            request.BeginGetResponse(
+            request.BeginGetResponse(this.FailOnError(
                 result =>
                 {
                     // Time to first response becomes the baseline, so per-read intervals exclude
@@ -179,7 +195,7 @@ namespace QuareLia.SpeedCheck.Models
 
                         this.SetCompleted();
                     }
-                }, new object()
+                }), new object()
             );
         }
 
@@ -193,7 +209,6 @@ namespace QuareLia.SpeedCheck.Models
             {
                 request.Abort();
                 this.SetCompleted();
-                this.Succeed = true;
                 return true;
             }
             return false;
@@ -202,8 +217,16 @@ namespace QuareLia.SpeedCheck.Models
         void SetCompleted()
         {
             this.Percentage = 100;
+            this.Succeed = true;
             this.Completed = true;
             this.Status = "TestStatus_Completed";
+        }
+
+        void SetFailed(Exception ex)
+        {
+            this.Succeed = false;
+            this.ErrorMessage = ex.Message;
+            this.Completed = true;
         }
 
         int GetTimePercentage()

@@ -1,0 +1,88 @@
+namespace QuareLia.Tests
+{
+    using System;
+    using System.Diagnostics;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Threading;
+    using Newtonsoft.Json.Linq;
+    using QuareLia.SpeedCheck;
+    using QuareLia.SpeedCheck.Models;
+    using Xunit;
+
+    /// <summary>
+    /// The download speed test against the speed test stand-in of servers.json (region Local, port
+    /// 44380), started here unless it runs already.
+    /// </summary>
+    public class SpeedTestTests : IDisposable
+    {
+        const int SpeedServerPort = 44380;
+        readonly Process speedServer;
+
+        public SpeedTestTests()
+        {
+            if (!Stubs.Listening(SpeedServerPort))
+                this.speedServer = Stubs.Start(SpeedServerPort, "speed_server.py", SpeedServerPort.ToString());
+        }
+
+        public void Dispose()
+        {
+            this.speedServer?.Kill();
+        }
+
+        static T WaitUntilCompleted<T>(Func<T> poll, Func<T, bool> completed)
+        {
+            var watch = Stopwatch.StartNew();
+            var status = poll();
+            while (!completed(status) && watch.Elapsed.TotalSeconds < 40)
+            {
+                Thread.Sleep(500);
+                status = poll();
+            }
+            return status;
+        }
+
+        [Fact]
+        public void DownloadTestThroughTheAppRunsToASuccessfulEnd()
+        {
+            AppCore.Startup();
+            try
+            {
+                using (var client = new WebClient { BaseAddress = AppCore.Server.RootUri.AbsoluteUri })
+                {
+                    var id = (string)JObject.Parse(client.DownloadString("server/download?server=Local"))["Id"];
+                    Assert.False(string.IsNullOrEmpty(id));
+
+                    var status = WaitUntilCompleted(() => JObject.Parse(client.DownloadString("tester/status?id=" + id)), s => (bool)s["Completed"]);
+
+                    Assert.True((bool)status["Succeed"], (string)status["ErrorMessage"]);
+                    Assert.Equal("TestStatus_Completed", (string)status["Status"]);
+                    Assert.Equal(100, (long)status["Percentage"]);
+                    Assert.InRange((double)status["Average"], double.Epsilon, (double)status["Peak"]);
+                }
+            }
+            finally
+            {
+                AppCore.Shutdown();
+                System.IO.File.Delete(Common.FileAppSettings.SettingsFilePath);
+            }
+        }
+
+        [Fact]
+        public void DownloadTestAgainstADeadServerFailsWithItsMessage()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var deadPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            var tester = new ConnectionTester("localhost", deadPort);
+            tester.Start(ConnectionTesterOperation.Download);
+            WaitUntilCompleted(() => tester, t => t.Completed);
+
+            Assert.True(tester.Completed);
+            Assert.False(tester.Succeed);
+            Assert.False(string.IsNullOrEmpty(tester.ErrorMessage));
+        }
+    }
+}
