@@ -46,17 +46,16 @@ namespace QuareLia.Tests
         }
 
         [Fact]
-        public async Task ServesFilesOfUifUntilShutdown()
+        public async Task ServesThePageOfUifUntilShutdown()
         {
-            var folder = CommonUtils.CombineProgramFolder("UIF");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "served-by-test.txt"), "served");
+            var page = File.ReadAllText(CommonUtils.CombineProgramFolder("UIF/index.html"));
 
-            Assert.Equal("served", await this.GetString("served-by-test.txt"));
-            Assert.Equal(HttpStatusCode.NotFound, (await this.Get("missing.txt")).StatusCode);
+            Assert.Equal(page, await this.GetString(""));
+            Assert.Equal(page, await this.GetString("index.html"));
+            Assert.Equal(HttpStatusCode.NotFound, (await this.Get("missing.html")).StatusCode);
 
             AppCore.Shutdown();
-            await Assert.ThrowsAsync<HttpRequestException>(() => this.Get("served-by-test.txt"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => this.Get(""));
             AppCore.Startup();
         }
 
