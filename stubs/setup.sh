@@ -11,7 +11,10 @@ fi
 certs=$(dirname "$0")/certs
 if [ ! -f "$certs/localhost.crt" ]; then
     mkdir -p "$certs"
-    openssl req -x509 -newkey rsa:2048 -nodes -days 825 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+    # A subject of its own each time: Mono's store keeps the certificates made before, and would
+    # take one of them for a name that they share.
+    openssl req -x509 -newkey rsa:2048 -nodes -days 825 -addext subjectAltName=DNS:localhost \
+        -subj "/CN=localhost/O=QuareLia speed test stand-in $(date +%s%N)" \
         -keyout "$certs/localhost.key" -out "$certs/localhost.crt" 2>/dev/null
 fi
 trusted=/usr/local/share/ca-certificates/quarelia-speed-stand-in.crt
