@@ -2,10 +2,12 @@ namespace QuareLia.Tests
 {
     using System;
     using System.Diagnostics;
+    using System.IO;
     using System.Net;
     using System.Net.Sockets;
     using System.Threading;
     using Newtonsoft.Json.Linq;
+    using QuareLia.Common;
     using QuareLia.SpeedCheck;
     using QuareLia.SpeedCheck.Models;
     using Xunit;
@@ -64,7 +66,7 @@ namespace QuareLia.Tests
             finally
             {
                 AppCore.Shutdown();
-                System.IO.File.Delete(Common.FileAppSettings.SettingsFilePath);
+                File.Delete(FileAppSettings.SettingsFilePath);
             }
         }
 
