@@ -17,8 +17,9 @@ if [ ! -f "$certs/localhost.crt" ]; then
         -subj "/CN=localhost/O=QuareLia speed test stand-in $(date +%s%N)" \
         -keyout "$certs/localhost.key" -out "$certs/localhost.crt" 2>/dev/null
 fi
-trusted=/usr/local/share/ca-certificates/quarelia-speed-stand-in.crt
-if ! cmp -s "$certs/localhost.crt" "$trusted"; then
+# One file a certificate, so that the certificate of each checkout stays trusted.
+trusted=/usr/local/share/ca-certificates/quarelia-speed-stand-in-$(sha256sum <"$certs/localhost.crt" | cut -c1-16).crt
+if [ ! -f "$trusted" ]; then
     $sudo cp "$certs/localhost.crt" "$trusted"
     $sudo update-ca-certificates >/dev/null
 fi
