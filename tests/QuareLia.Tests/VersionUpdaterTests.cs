@@ -1,34 +1,12 @@
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    sealed class ModuleInitializerAttribute : Attribute
-    {
-    }
-}
-
 namespace QuareLia.Tests
 {
     using System;
     using System.Diagnostics;
     using System.IO;
     using System.Net;
-    using System.Runtime.CompilerServices;
+    using Newtonsoft.Json;
     using QuareLia.Common.AppVersion;
     using Xunit;
-
-    static class ReadConfigurationFirst
-    {
-        /// <summary>
-        /// Under Mono, System.Web's first HttpUtility call (MvcServer parses each query with it)
-        /// replaces the configuration system, and appSettings read empty from then on; so
-        /// VersionUpdater reads the tests' App.config before any test runs.
-        /// </summary>
-        [ModuleInitializer]
-        internal static void Run()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(VersionUpdater).TypeHandle);
-        }
-    }
 
     /// <summary>
     /// VersionUpdater as the app and the updater call it, against the update server stand-in that
@@ -37,6 +15,7 @@ namespace QuareLia.Tests
     public class VersionUpdaterTests : IDisposable
     {
         const int UpdateServerPort = 5081;
+        static readonly VersionUpdaterWithAppConfig Updater = VersionUpdaterWithAppConfig.Create();
         readonly string releases = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly Process updateServer;
 
@@ -54,6 +33,11 @@ namespace QuareLia.Tests
             Directory.Delete(this.releases, true);
         }
 
+        static VersionInfo Parse(string json)
+        {
+            return JsonConvert.DeserializeObject<VersionInfo>(json);
+        }
+
         void Publish(int number, string text)
         {
             var link = $"/releases/QuareLiaSpeedCheck-{text}.zip";
@@ -66,10 +50,10 @@ namespace QuareLia.Tests
         [Fact]
         public void ReadsTheCurrentVersionOfAFolder()
         {
-            Assert.Equal(0, VersionUpdater.GetCurrentVersion(this.releases + "/releases").VersionNumber);
+            Assert.Equal(0, Parse(Updater.GetCurrentVersion(this.releases + "/releases")).VersionNumber);
 
-            File.WriteAllText(VersionUpdater.GetCurrentVersionPath(this.releases), @"{ ""VersionText"": ""1.0.0"", ""VersionNumber"": 100 }");
-            var current = VersionUpdater.GetCurrentVersion(this.releases);
+            File.WriteAllText(Path.Combine(this.releases, "version.json"), @"{ ""VersionText"": ""1.0.0"", ""VersionNumber"": 100 }");
+            var current = Parse(Updater.GetCurrentVersion(this.releases));
             Assert.Equal("1.0.0", current.VersionText);
             Assert.Equal(100, current.VersionNumber);
         }
@@ -77,11 +61,11 @@ namespace QuareLia.Tests
         [Fact]
         public void ChecksTheNewestReleaseAndFetchesItsZip()
         {
-            var newest = VersionUpdater.CheckVersion();
+            var newest = Parse(Updater.CheckVersion());
             Assert.Equal(110, newest.VersionNumber);
             Assert.Equal("Release 1.1.0", newest.ChangeLog);
 
-            var link = VersionUpdater.GetFullDownloadLink(newest);
+            var link = Updater.GetFullDownloadLink(JsonConvert.SerializeObject(newest));
             Assert.Equal($"http://localhost:{UpdateServerPort}/releases/QuareLiaSpeedCheck-1.1.0.zip", link.AbsoluteUri);
             using (var client = new WebClient())
             {
@@ -89,7 +73,44 @@ namespace QuareLia.Tests
             }
 
             newest.DownloadLink = "https://downloads.example.com/app.zip";
-            Assert.Equal(newest.DownloadLink, VersionUpdater.GetFullDownloadLink(newest).AbsoluteUri);
+            Assert.Equal(newest.DownloadLink, Updater.GetFullDownloadLink(JsonConvert.SerializeObject(newest)).AbsoluteUri);
+        }
+    }
+
+    /// <summary>
+    /// Calls VersionUpdater, which reads App.config, in an AppDomain of its own with the tests'
+    /// App.config. The tests run in the test host's domain, with the host's config: xunit.runner.json
+    /// turns xunit's AppDomain off, as Mono now and then crashed unloading it after TLS traffic.
+    /// </summary>
+    public class VersionUpdaterWithAppConfig : MarshalByRefObject
+    {
+        public static VersionUpdaterWithAppConfig Create()
+        {
+            var assembly = typeof(VersionUpdaterWithAppConfig).Assembly.Location;
+            var domain = AppDomain.CreateDomain("App.config", null, new AppDomainSetup
+            {
+                ApplicationBase = Path.GetDirectoryName(assembly),
+                ConfigurationFile = assembly + ".config",
+            });
+            return (VersionUpdaterWithAppConfig)domain.CreateInstanceFromAndUnwrap(assembly, typeof(VersionUpdaterWithAppConfig).FullName);
+        }
+
+        /// <summary>
+        /// VersionInfo is not serializable, so it crosses the domains as JSON.
+        /// </summary>
+        public string GetCurrentVersion(string folder)
+        {
+            return JsonConvert.SerializeObject(VersionUpdater.GetCurrentVersion(folder));
+        }
+
+        public string CheckVersion()
+        {
+            return JsonConvert.SerializeObject(VersionUpdater.CheckVersion());
+        }
+
+        public Uri GetFullDownloadLink(string info)
+        {
+            return VersionUpdater.GetFullDownloadLink(JsonConvert.DeserializeObject<VersionInfo>(info));
         }
     }
 }
