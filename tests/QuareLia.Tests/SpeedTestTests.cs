@@ -13,24 +13,11 @@ namespace QuareLia.Tests
     using Xunit;
 
     /// <summary>
-    /// The download speed test against the speed test stand-in of servers.json (region Local, port
-    /// 44380), started here unless it runs already.
+    /// The download speed test of ConnectionTester.
     /// </summary>
-    public class SpeedTestTests : IDisposable
+    public class SpeedTestTests
     {
         const int SpeedServerPort = 44380;
-        readonly Process speedServer;
-
-        public SpeedTestTests()
-        {
-            if (!Stubs.Listening(SpeedServerPort))
-                this.speedServer = Stubs.Start(SpeedServerPort, "speed_server.py", SpeedServerPort.ToString());
-        }
-
-        public void Dispose()
-        {
-            this.speedServer?.Kill();
-        }
 
         static T WaitUntilCompleted<T>(Func<T> poll, Func<T, bool> completed)
         {
@@ -47,6 +34,8 @@ namespace QuareLia.Tests
         [Fact]
         public void DownloadTestThroughTheAppRunsToASuccessfulEnd()
         {
+            // The speed test stand-in of servers.json (region Local), started here unless it runs.
+            var speedServer = Stubs.Listening(SpeedServerPort) ? null : Stubs.Start(SpeedServerPort, "speed_server.py", SpeedServerPort.ToString());
             AppCore.Startup();
             try
             {
@@ -67,6 +56,7 @@ namespace QuareLia.Tests
             {
                 AppCore.Shutdown();
                 File.Delete(FileAppSettings.SettingsFilePath);
+                speedServer?.Kill();
             }
         }
 
