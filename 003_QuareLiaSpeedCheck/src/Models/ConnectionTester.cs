@@ -139,6 +139,9 @@ namespace QuareLia.SpeedCheck.Models
                     using (var stream = response.GetResponseStream())
                     {
                         long total = 0;
+                        // Bytes read up to the last sample; reads within one clock tick are timed
+                        // together with the next read that the clock can tell apart.
+                        long sampled = 0;
                         int count = 0;
                         var data = new byte[Buffer];
                         this.Status = "TestStatus_Download";
@@ -153,14 +156,17 @@ namespace QuareLia.SpeedCheck.Models
                             if (this.TestTime.TotalMilliseconds == 0)
                             {
                                 this.TestTime = curTime;
+                                sampled = total;
                                 continue;
                             }
                             var span = curTime - this.TestTime;
+                            if (span.Ticks == 0) continue;
                             this.TestTime = curTime;
 
-                            // Speed is bytes per second for one read, e.g. 1024 bytes over 0.002 s
-                            // gives 512000.
-                            var speed = count / span.TotalSeconds;
+                            // Speed is bytes per second since the last sample, e.g. 1024 bytes over
+                            // 0.002 s gives 512000.
+                            var speed = (total - sampled) / span.TotalSeconds;
+                            sampled = total;
                             this.Latest = speed;
                             this.Peak = Math.Max(speed, this.Peak);
                             // Zero-byte reads are kept out of Bottom so the lowest speed is never
