@@ -38,30 +38,30 @@ namespace QuareLia.Common {
         }
 
         public void ShowFileDialog(string filter, bool multiSelect) {
-            var frm = new OpenFileDialog {
+            var dialog = new OpenFileDialog {
                 Filter = filter,
                 Multiselect = multiSelect
             };
             // Only Cancel counts as cancelled; any other result reports FileNames, which may hold
             // several paths when multiSelect is true.
-            if (frm.ShowDialog() == DialogResult.Cancel) {
+            if (dialog.ShowDialog() == DialogResult.Cancel) {
                 this.CallInvokeJavascript("onFileOpenCancelled");
                 return;
             }
-            this.CallInvokeJavascript("onFileOpenCompleted", frm.FileNames);
+            this.CallInvokeJavascript("onFileOpenCompleted", dialog.FileNames);
         }
 
         public void ShowFolderDialog(string defaultFolder) {
-            var frm = new FolderBrowserDialog();
+            var dialog = new FolderBrowserDialog();
             // With null the dialog keeps its own starting folder.
             if (defaultFolder != null) {
-                frm.SelectedPath = defaultFolder;
+                dialog.SelectedPath = defaultFolder;
             }
-            if (frm.ShowDialog() == DialogResult.Cancel) {
+            if (dialog.ShowDialog() == DialogResult.Cancel) {
                 this.CallInvokeJavascript("onFolderOpenCancelled");
                 return;
             }
-            this.CallInvokeJavascript("onFolderOpenCompleted", frm.SelectedPath);
+            this.CallInvokeJavascript("onFolderOpenCompleted", dialog.SelectedPath);
         }
 
         public void ShowInfoDialog(string text, string title) {

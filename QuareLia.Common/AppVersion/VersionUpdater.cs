@@ -31,7 +31,7 @@ namespace QuareLia.Common.AppVersion {
             using (var client = new WebClient()) {
                 // The leading slash makes the path relative to the server root, replacing any path
                 // in RootUrl.
-                var json = client.DownloadString(new Uri(RootUri, $"/api/v1/version/latest?app=" + Uri.EscapeDataString(AppName)));
+                var json = client.DownloadString(new Uri(RootUri, "/api/v1/version/latest?app=" + Uri.EscapeDataString(AppName)));
                 return JsonConvert.DeserializeObject<VersionInfo>(json);
             }
         }

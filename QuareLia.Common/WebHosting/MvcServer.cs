@@ -9,7 +9,7 @@ namespace QuareLia.Common.WebHosting {
     using Mvc;
 
     public class MvcServer : FileServer {
-        public event QuareLia.Common.ScriptLogEventHandler Log;
+        public event ScriptLogEventHandler Log;
 
         private static readonly Type[] emptyTypeArray = { };
         private static readonly object[] emptyObjectArray = { };
@@ -35,9 +35,9 @@ namespace QuareLia.Common.WebHosting {
             this.Routes = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
 
             var controllerType = typeof(ApiController);
-            var methods = asm.DefinedTypes.Where(x => x.BaseType == controllerType).ToList();
-            foreach (var type in methods) {
-                foreach (var method in type.DeclaredMethods.ToList()) {
+            var controllerTypes = asm.DefinedTypes.Where(x => x.BaseType == controllerType);
+            foreach (var type in controllerTypes) {
+                foreach (var method in type.DeclaredMethods) {
                     if (!method.GetParameters().Any()) {
                         var route = method.GetCustomAttribute<RouteAttribute>();
                         if (route != null) {
@@ -53,9 +53,9 @@ namespace QuareLia.Common.WebHosting {
         protected override async Task ProcessRequest(HttpListenerContext context) {
             try {
                 // Drops the leading slash, so "/api/x" is matched as "api/x".
-                var uri = context.Request.Url.AbsolutePath.Substring(1);
-                this.WriteLog(uri);
-                if (this.Routes.TryGetValue(uri, out var method)) {
+                var path = context.Request.Url.AbsolutePath.Substring(1);
+                this.WriteLog(path);
+                if (this.Routes.TryGetValue(path, out var method)) {
                     // Each request gets a new controller built with its public parameterless
                     // constructor.
                     var controller = method

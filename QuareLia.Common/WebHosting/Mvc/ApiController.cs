@@ -6,7 +6,7 @@ namespace QuareLia.Common.WebHosting.Mvc {
     using System.Web;
 
     public class ApiController {
-        private NameValueCollection parametersField;
+        private NameValueCollection parameters;
 
         public HttpListenerContext Context { get; internal set; }
         public MvcServer Server { get; internal set; }
@@ -14,7 +14,7 @@ namespace QuareLia.Common.WebHosting.Mvc {
         /// <summary>
         /// Parsed once on first use and cached for the rest of the request.
         /// </summary>
-        public NameValueCollection Parameters => this.parametersField ?? (this.parametersField = this.ParseQueryString());
+        public NameValueCollection Parameters => this.parameters ?? (this.parameters = this.ParseQueryString());
 
         /// <summary>
         /// Reads the whole body and disposes the request input stream, so it can be read only once
