@@ -49,8 +49,7 @@ namespace QuareLia.SpeedCheck.Controllers
         {
             var id = this.Parameters["id"];
 
-            ConnectionTester tester = null;
-            Testers.TryGetValue(id, out tester);
+            Testers.TryGetValue(id, out var tester);
             if (tester == null) return this.StatusCode(HttpStatusCode.NotFound);
 
             return this.Json(tester);

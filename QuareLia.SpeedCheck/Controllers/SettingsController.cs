@@ -28,10 +28,9 @@ namespace QuareLia.SpeedCheck.Controllers
         public void LaunchUrl()
         {
             var targetUrl = this.Parameters["url"];
-            Uri uri;
             // Only absolute http and https addresses are opened; anything else is silently
             // ignored.
-            if (Uri.TryCreate(targetUrl, UriKind.Absolute, out uri)
+            if (Uri.TryCreate(targetUrl, UriKind.Absolute, out var uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
                 Process.Start(uri.AbsoluteUri);

@@ -13,7 +13,7 @@ namespace QuareLia.SpeedCheck.Models
 
         const double MaxTestSecond = 20;
         const double MinTestSecond = 10;
-        const int Buffer = 1024;
+        const int BufferSize = 1024;
 
         public string Id { get; set; }
 
@@ -131,7 +131,7 @@ namespace QuareLia.SpeedCheck.Models
                     // connection setup.
                     this.TestTime = DateTime.UtcNow - this.StartTime;
 
-                    var response = request.EndGetResponse(result) as HttpWebResponse;
+                    var response = request.EndGetResponse(result);
                     var len = response.ContentLength;
                     // A missing (-1) or zero Content-Length falls back to the requested size,
                     // which keeps the percentage division from dividing by zero.
@@ -143,11 +143,11 @@ namespace QuareLia.SpeedCheck.Models
                         // together with the next read that the clock can tell apart.
                         long sampled = 0;
                         int count = 0;
-                        var data = new byte[Buffer];
+                        var data = new byte[BufferSize];
                         this.Status = "TestStatus_Download";
                         do
                         {
-                            count = stream.Read(data, 0, Buffer);
+                            count = stream.Read(data, 0, BufferSize);
                             total += count;
                             var curTime = DateTime.UtcNow - this.StartTime;
                             // TestTime is zero only when the response arrived in the same clock

@@ -47,8 +47,7 @@ namespace QuareLia.SpeedCheck.Models
         /// </summary>
         public EndpointServerInfo GetRandomServer(string regionName)
         {
-            EndpointServerInfo[] list = null;
-            this.Servers.TryGetValue(regionName, out list);
+            this.Servers.TryGetValue(regionName, out var list);
             if (list == null) return null;
 
             return list[Random.Next(list.Length)];
@@ -62,9 +61,5 @@ namespace QuareLia.SpeedCheck.Models
         public int Port { get; set; }
 
         public string Location { get; set; }
-
-        public EndpointServerInfo()
-        {
-        }
     }
 }

@@ -10,9 +10,9 @@ namespace QuareLia.SpeedCheck.Models
         public string SelectedLanguage { get; set; }
 
         /// <summary>
-        /// Hides the base Load so callers get the derived type with SelectedLanguage.
+        /// Loads the settings file as this type, so callers get SelectedLanguage.
         /// </summary>
-        public static new SpeedCheckAppSettings Load()
+        public static SpeedCheckAppSettings Load()
         {
             return Load<SpeedCheckAppSettings>();
         }
