@@ -1,15 +1,11 @@
-using System.Diagnostics;
-using System.Threading.Tasks;
-using System.Windows.Controls;
-using QuareLia.Common;
-using QuareLia.Common.AppVersion;
-using QuareLia.Common.WebHosting;
-
 namespace QuareLia.SpeedCheck.Wpf
 {
     using System;
-    using System.Windows;
+    using System.Diagnostics;
     using System.IO;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using QuareLia.Common.AppVersion;
 
     /// <summary>
     /// Main window for the SpeedCheck WPF app.
@@ -27,9 +23,7 @@ namespace QuareLia.SpeedCheck.Wpf
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // The cast throws unless AppCore.Server is a FileServer.
-            Uri uri = ((FileServer)AppCore.Server).RootUri;
-            webBrowser.Navigate(uri);
+            webBrowser.Navigate(AppCore.Server.RootUri);
             this.CheckForUpdate();
         }
 
@@ -45,44 +39,31 @@ namespace QuareLia.SpeedCheck.Wpf
                 VersionInfo currentVersion = null, newestVersion = null;
                 // Assembly lookup and version queries run off the UI thread; the captured locals
                 // are read only after the await.
-                Task setupVersion = new Task
-                    (() =>
-                    {
-                        // SETUP PROGRAM PATH
-                        // SETUP CURRENT VERSION
-                        // QUERY NEWEST VERSION
-                        programPath = Path.GetDirectoryName
-                            (typeof(MainWindow).Assembly.Location);
-                        currentVersion = VersionUpdater.GetCurrentVersion
-                            (programPath);
-                        newestVersion = VersionUpdater.CheckVersion();
-                    });
+                Task setupVersion = new Task(() =>
+                {
+                    programPath = Path.GetDirectoryName(typeof(MainWindow).Assembly.Location);
+                    currentVersion = VersionUpdater.GetCurrentVersion(programPath);
+                    newestVersion = VersionUpdater.CheckVersion();
+                });
                 setupVersion.Start();
                 await setupVersion;
 
-                // QUERY USER TO UPDATE
-                // IF NEWEST VERSION IS
-                // NEWER THAN CURRENT
                 if (newestVersion.VersionNumber > currentVersion.VersionNumber)
                 {
-                    var result = System.Windows.MessageBox.Show
-                        ("New update available." +
-                         " Do you want to update it?", this.Title,
-                         MessageBoxButton.YesNo, MessageBoxImage.Question);
+                    var result = MessageBox.Show("New update available. Do you want to update it?", this.Title,
+                        MessageBoxButton.YesNo, MessageBoxImage.Question);
                     // The window closes only after the updater starts; if starting it fails, the
                     // app stays open and shows the error.
                     if (result == MessageBoxResult.Yes)
                         try
                         {
-                            Process.Start(Path.Combine
-                                (programPath, "Updater\\AppUpdater.exe"));
+                            Process.Start(Path.Combine(programPath, "Updater\\AppUpdater.exe"));
                             this.Close();
                         }
                         catch (Exception ex)
                         {
-                            System.Windows.MessageBox.Show
-                                ("Error launching the updater: "
-                                 + ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show("Error launching the updater: " + ex.Message, this.Title,
+                                MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                 }
             }
