@@ -30,10 +30,10 @@ namespace QuareLia.Updater
 
 			VersionInfo currentVersion = VersionUpdater.GetCurrentVersion(programPath);
 
-			VersionInfo checkingVersion = null;
+			VersionInfo newestVersion = null;
 			try
 			{
-				Task task = new Task(() => { checkingVersion = VersionUpdater.CheckVersion(); });
+				Task task = new Task(() => { newestVersion = VersionUpdater.CheckVersion(); });
 				task.Start();
 				await task;
 			}
@@ -45,12 +45,12 @@ namespace QuareLia.Updater
 			}
 
 			string versionInfoStr = $"Current Version: {currentVersion.VersionText ?? "1.0.0"}{Environment.NewLine}";
-			versionInfoStr += $"Newest Version: {checkingVersion.VersionText}";
+			versionInfoStr += $"Newest Version: {newestVersion.VersionText}";
 
 			lblVersion.Content = versionInfoStr;
-			txtChangeLog.Text = checkingVersion.ChangeLog;
+			txtChangeLog.Text = newestVersion.ChangeLog;
 
-			if (checkingVersion.VersionNumber > currentVersion.VersionNumber)
+			if (newestVersion.VersionNumber > currentVersion.VersionNumber)
 			{
 				btnUpdate.IsEnabled = true;
 			}
@@ -63,7 +63,7 @@ namespace QuareLia.Updater
 			lblChecking.Visibility = Visibility.Hidden;
 			pnlUpdateInfo.Visibility = Visibility.Visible;
 
-			versionInfo = checkingVersion;
+			versionInfo = newestVersion;
 		}
 
 		private async void OnUpdateButtonClick(object sender, RoutedEventArgs e)
@@ -73,7 +73,7 @@ namespace QuareLia.Updater
 			{
 				Task task = new Task(() =>
 				{
-					// Download object file
+					// Download the update zip
 					Uri fullDownloadLink = VersionUpdater.GetFullDownloadLink(versionInfo);
 					string downloadFile = Path.GetFileName(versionInfo.DownloadLink);
 					string downloadTargetPath = Path.Combine(programPath, downloadFile);
@@ -82,7 +82,7 @@ namespace QuareLia.Updater
 						wc.DownloadFile(fullDownloadLink, downloadTargetPath);
 					}
 
-					// Extract object file for update
+					// Extract the update zip
 					byte[] buffer = new byte[4096];
 					string programFullPath = Path.GetFullPath(programPath);
 					if (!programFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -94,7 +94,7 @@ namespace QuareLia.Updater
 						foreach (ZipEntry zipEntry in zipFile)
 							if (zipEntry.IsFile)
 							{
-								String entryFileName = zipEntry.Name;
+								string entryFileName = zipEntry.Name;
 								using (Stream zipStream = zipFile.GetInputStream(zipEntry))
 								{
 									string fullZipToPath = Path.GetFullPath(Path.Combine(programPath, entryFileName));
@@ -118,7 +118,7 @@ namespace QuareLia.Updater
 					// Write version info
 					File.WriteAllText(VersionUpdater.GetCurrentVersionPath(programPath), JsonConvert.SerializeObject(versionInfo));
 
-					// Delete object file
+					// Delete the update zip
 					File.Delete(downloadTargetPath);
 				});
 				task.Start();
